@@ -1,5 +1,3 @@
-using LED_HAT_V5_android_V1.View;
-
 namespace LED_HAT_V5_android_V1;
 
 public partial class AppShell : Shell

@@ -1,13 +1,13 @@
 using LED_HAT_V5_android_V1.Controller;
-using LED_HAT_V5_android_V1.Models;
-using LED_HAT_V5_android_V1.View;
 using Plugin.BLE.Abstractions.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
+#if ANDROID
 using Android.Bluetooth;
 using Android.Runtime;
+#endif
 
 namespace LED_HAT_V5_android_V1;
 

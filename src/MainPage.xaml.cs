@@ -5,6 +5,7 @@ using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Exceptions;
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Dispatching;
+using LED_HAT_V5_android_V1.Controller;
 
 
 

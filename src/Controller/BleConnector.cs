@@ -5,9 +5,11 @@ using System;
 using System.Collections.ObjectModel;
 using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions;
+#if ANDROID
 using Android.App;
 using Android.OS;
 using Android.Bluetooth;
+#endif
 
 namespace LED_HAT_V5_android_V1.Controller
 {
