@@ -45,6 +45,7 @@ namespace LED_HAT_V5_android_V1
         {
             TranslatePage();
             TranslateConnectionLabels();
+            StartButtunEnabling();
 
             aHrsVal.Text = Preferences.Get("hrsTime", "0");
             aMinVal.Text = Preferences.Get("minTime", "0");
@@ -107,7 +108,8 @@ namespace LED_HAT_V5_android_V1
                     {
                         proccesBar.Progress = 0;
                         secLeft.Text = "0";
-                        startBtn.Text = "Start";
+                        startBtn.Text = new Localization().translate("mp_start_btn");
+                        toolBarItem.IsEnabled = true;
                     }
                 }
                 
@@ -364,6 +366,7 @@ namespace LED_HAT_V5_android_V1
         
         private void StartButtunEnabling()
         {
+            startBtn.IsEnabled = FindConnectedDevice(adapter, connectedDevice);
         }
 
         /// <summary>
