@@ -11,14 +11,13 @@ namespace Plugin.BLE;
 class Radio : IAdapter
 {
 	readonly Dictionary<string, LedHat> seen = new();
-	readonly List<IDevice> connected = new();
 
 	public event EventHandler<DeviceEventArgs> DeviceDiscovered;
 	public int ScanTimeout { get; set; } = 10000;
 
 	public IReadOnlyList<IDevice> ConnectedDevices
 	{
-		get { lock (connected) return connected.ToList(); }
+		get { lock (seen) return seen.Values.Where(hat => hat.Connected).ToList<IDevice>(); }
 	}
 
 	List<LedHat> InRange()
@@ -55,17 +54,12 @@ class Radio : IAdapter
 	{
 		if (!InRange().Contains(device))
 			throw new DeviceConnectionException("Device is not in range");
-		lock (connected)
-			if (!connected.Contains(device))
-				connected.Add(device);
 		((LedHat)device).Connected = true;
 		return Task.CompletedTask;
 	}
 
 	public Task DisconnectDeviceAsync(IDevice device)
 	{
-		lock (connected)
-			connected.Remove(device);
 		((LedHat)device).Connected = false;
 		return Task.CompletedTask;
 	}
