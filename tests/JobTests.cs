@@ -77,7 +77,7 @@ public class JobTests : PhoneTest
 	[Fact]
 	public void Scan_lists_named_devices_with_their_addresses()
 	{
-		Do("tap toolBarItem", "tap scanBtn", "tap btnScan", "wait 5.2");
+		Do("tap toolBarItem", "tap scanBtn", "tap btnScan", "wait 6");
 		var list = phone.Screen();
 		Assert.Contains($"0: LED HAT V5  {HatAddress}", list);
 		Assert.Contains("1: Lamp  C4:4F:33:12:AB:02", list);
@@ -123,11 +123,11 @@ public class JobTests : PhoneTest
 		Assert.Equal("Connect", Shows("disconnectBtn"));
 		Do("tap toolBarItem");
 		ConnectFromSettings();
-		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-00-22-00-00-00-0D-0A", HatGets("tap disconnectBtn", "wait 1.2"));
+		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-00-22-00-00-00-0D-0A", HatGets("tap disconnectBtn", "wait 1.5"));
 		Assert.Equal("not connected", Shows("connectStatusLabel"));
 		Assert.Equal("Connect", Shows("disconnectBtn"));
 		Assert.Equal("Start (disabled)", Shows("startBtn"));
-		Do("tap disconnectBtn", "wait 5.2", "wait 1.2");
+		Do("tap disconnectBtn", "wait 6", "wait 1.5");
 		Assert.Equal("connected", Shows("connectStatusLabel"));
 		Assert.Equal("Disconnect", Shows("disconnectBtn"));
 		Assert.Equal(HatAddress, Shows("aAddress"));

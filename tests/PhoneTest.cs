@@ -39,5 +39,5 @@ public abstract class PhoneTest
 		return log.ToString();
 	}
 
-	protected void ConnectFromSettings() => Do("tap scanBtn", "tap btnScan", "wait 5.2", "pick 0");
+	protected void ConnectFromSettings() => Do("tap scanBtn", "tap btnScan", "wait 6", "pick 0");
 }

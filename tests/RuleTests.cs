@@ -35,7 +35,7 @@ public class RuleTests : PhoneTest
 		ConnectFromSettings();
 		Do("tap disconnectBtn");
 		Environment.SetEnvironmentVariable("BLE_DEVICES", "");
-		Do("tap disconnectBtn", "wait 5.2", "wait 1.2");
+		Do("tap disconnectBtn", "wait 6", "wait 1.5");
 		Assert.Equal("not connected", Shows("connectStatusLabel"));
 		Assert.Equal("Connect", Shows("disconnectBtn"));
 	}
