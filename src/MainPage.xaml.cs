@@ -63,10 +63,10 @@ namespace LED_HAT_V5_android_V1
 
                     if(chars != null)
                     {
-                        // A handler is attached on every appearance, including returns from the
-                        // Settings page, so one notification can run RecieveFromBle more than
-                        // once.
-                        chars.ValueUpdated += (o, args) => { RecieveFromBle(o,args); };
+                        // The handler is taken off before it is attached, so returns from the
+                        // Settings page leave one handler and each notification runs once.
+                        chars.ValueUpdated -= RecieveFromBle;
+                        chars.ValueUpdated += RecieveFromBle;
                         await chars.StartUpdatesAsync();
                     }
                 }
@@ -199,7 +199,7 @@ namespace LED_HAT_V5_android_V1
                             // drops.
                             byte[] Stop_cmd = new byte[] { 0xA0, 0xE0, 10, 14, 0x00, 0x22, 0x00, 00, 00, 13, 10 };
 
-                            SendCommand(Stop_cmd);
+                            await SendCommand(Stop_cmd);
                             if (startBtn.Text == stopKey)
                             {
                                 proccesBar.Progress = 0;
@@ -250,7 +250,8 @@ namespace LED_HAT_V5_android_V1
 
                             if (chars != null)
                             {
-                                chars.ValueUpdated += (o, args) => { RecieveFromBle(o, args); };
+                                chars.ValueUpdated -= RecieveFromBle;
+                                chars.ValueUpdated += RecieveFromBle;
                                 await chars.StartUpdatesAsync();
                             }
                         }
@@ -263,7 +264,7 @@ namespace LED_HAT_V5_android_V1
                 }
                 catch
                 {
-
+                    disconnectBtn.IsEnabled = true;
                 }
                 
             }
@@ -370,10 +371,10 @@ namespace LED_HAT_V5_android_V1
         }
 
         /// <summary>
-        /// async void: callers do not wait for the write, and any failure, including a null
-        /// connectedDevice, is swallowed.
+        /// Completes when the write is done, so a caller can wait for it before dropping the link.
+        /// Any failure, including a null connectedDevice, is swallowed.
         /// </summary>
-        private async void SendCommand(byte[] cmd)
+        private async Task SendCommand(byte[] cmd)
         {
             try
             {

@@ -186,28 +186,28 @@ public partial class Settings : ContentPage
 
     private void hrsEntry_Completed(object sender, EventArgs e)
     {
+        // An empty field is turned into "0" before the entry loses focus, so the summary and
+        // Preferences never hold an empty time part after Completed.
+        if (hrsEntry.Text.Length == 0) { hrsEntry.Text = "0"; }
         hrsEntry.Unfocus();
         hrsEntry.IsEnabled = false;
         hrsEntry.IsEnabled = true;
-        // An empty field is turned into "0", so the summary and Preferences never hold an empty
-        // time part after Completed.
-        if (hrsEntry.Text.Length == 0) { hrsEntry.Text = "0"; }
     }
 
     private void minEntry_Completed(object sender, EventArgs e)
     {
+        if (minEntry.Text.Length == 0) { minEntry.Text = "0"; }
         minEntry.Unfocus();
         minEntry.IsEnabled = false;
         minEntry.IsEnabled = true;
-        if (minEntry.Text.Length == 0) { minEntry.Text = "0"; }
     }
 
     private void secEntry_Completed(object sender, EventArgs e)
     {
+        if (secEntry.Text.Length == 0) { secEntry.Text = "0"; }
         secEntry.Unfocus();
         secEntry.IsEnabled = false;
         secEntry.IsEnabled = true;
-        if (secEntry.Text.Length == 0) { secEntry.Text = "0"; }
     }
 
     /// <summary>

@@ -101,12 +101,16 @@ public class JobTests : PhoneTest
 	[Fact]
 	public void Start_runs_the_hat_and_stop_ends_it()
 	{
+		// A hat that no other test's page listens to, so each message it sends is printed once.
+		Environment.SetEnvironmentVariable("BLE_DEVICES", "LED HAT V5=C4:4F:33:12:AB:04");
 		Do("tap toolBarItem", "type hrsEntry 1", "type minEntry 2", "type secEntry 3", "slide slider 4");
 		ConnectFromSettings();
+		Do("tap toolBarItem", "back");
 		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-04-21-03-02-01-0D-0A", HatGets("tap startBtn"));
 		Assert.Equal("Stop", Shows("startBtn"));
 		Assert.Equal("Settings (disabled)", Shows("toolBarItem"));
-		Do("wait 2.5");
+		var messages = HatGets("wait 2.5").Split('\n').Where(line => line.StartsWith("Message:")).ToList();
+		Assert.Equal(messages.Distinct(), messages);
 		Assert.Equal("3721", Shows("secLeft"));
 		Assert.NotEqual("0", Shows("proccesBar"));
 		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-04-22-03-02-01-0D-0A", HatGets("tap startBtn"));
@@ -123,7 +127,7 @@ public class JobTests : PhoneTest
 		Assert.Equal("Connect", Shows("disconnectBtn"));
 		Do("tap toolBarItem");
 		ConnectFromSettings();
-		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-00-22-00-00-00-0D-0A", HatGets("tap disconnectBtn", "wait 1.5"));
+		Assert.Contains("LED HAT V5 got A0-E0-0A-0E-00-22-00-00-00-0D-0A", HatGets("tap startBtn", "tap disconnectBtn", "wait 1.5"));
 		Assert.Equal("not connected", Shows("connectStatusLabel"));
 		Assert.Equal("Connect", Shows("disconnectBtn"));
 		Assert.Equal("Start (disabled)", Shows("startBtn"));

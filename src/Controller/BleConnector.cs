@@ -5,6 +5,7 @@ using System;
 using System.Collections.ObjectModel;
 using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions;
+using Plugin.BLE.Abstractions.EventArgs;
 #if ANDROID
 using Android.App;
 using Android.OS;
@@ -14,8 +15,8 @@ using Android.Bluetooth;
 namespace LED_HAT_V5_android_V1.Controller
 {
     /// <summary>
-    /// Each instance takes the shared Plugin.BLE adapter, so handlers added by one instance stay on
-    /// the same adapter.
+    /// Each instance takes the shared Plugin.BLE adapter; each scan takes its DeviceDiscovered
+    /// handler off that adapter again when it ends.
     /// </summary>
     internal class BleConnector
     {
@@ -23,19 +24,21 @@ namespace LED_HAT_V5_android_V1.Controller
 
 
         /// <summary>
-        /// Each call adds another DeviceDiscovered handler and never removes it, so later scans
-        /// also fill lists returned by earlier calls.
+        /// Each call adds a DeviceDiscovered handler for its own list and removes it when the scan
+        /// ends, so later scans do not fill lists returned by earlier calls.
         /// </summary>
         public async Task<ObservableCollection<IDevice>> DiscoverDevices(IAdapter adapter, string[] addresses)
         {
             var devices = new ObservableCollection<IDevice>();
              ScanFilterOptions scanFilterOptions = new ScanFilterOptions();
             scanFilterOptions.DeviceAddresses = addresses;
-            adapter.DeviceDiscovered += (s, a) =>
+            EventHandler<DeviceEventArgs> found = (s, a) =>
             {
                 devices.Add(a.Device);
             };
+            adapter.DeviceDiscovered += found;
             await adapter.StartScanningForDevicesAsync(scanFilterOptions);
+            adapter.DeviceDiscovered -= found;
             return devices;
         }
         public async Task<ObservableCollection<IDevice>> DiscoverDevices(IAdapter adapter)
@@ -44,24 +47,28 @@ namespace LED_HAT_V5_android_V1.Controller
             // ScanTimeout is in milliseconds. It is set on the shared adapter, so later scans
             // without their own timeout keep this value.
             adapter.ScanTimeout = 1000; //1 second discovery time
-            adapter.DeviceDiscovered += (s, a) =>
+            EventHandler<DeviceEventArgs> found = (s, a) =>
             {
                 devices.Add(a.Device);
             };
+            adapter.DeviceDiscovered += found;
         
             await adapter.StartScanningForDevicesAsync();
+            adapter.DeviceDiscovered -= found;
             return devices;
         }
         public async Task<ObservableCollection<IDevice>> DiscoverDevices(IAdapter adapter, int scanTimeOut)
         {
             var devices = new ObservableCollection<IDevice>();
             adapter.ScanTimeout = scanTimeOut;
-            adapter.DeviceDiscovered += (s, a) =>
+            EventHandler<DeviceEventArgs> found = (s, a) =>
             {
                 devices.Add(a.Device);
             };
+            adapter.DeviceDiscovered += found;
 
             await adapter.StartScanningForDevicesAsync();
+            adapter.DeviceDiscovered -= found;
             return devices;
         }
 
@@ -74,12 +81,14 @@ namespace LED_HAT_V5_android_V1.Controller
             // When nothing is saved it filters on "none".
             scanFilterOptions.DeviceAddresses = new string[] { Preferences.Get("deviceMac","none")};
             adapter.ScanTimeout = scanTimeOut;
-            adapter.DeviceDiscovered += (s, a) =>
+            EventHandler<DeviceEventArgs> found = (s, a) =>
             {
                 devices.Add(a.Device);
             };
+            adapter.DeviceDiscovered += found;
 
             await adapter.StartScanningForDevicesAsync(scanFilterOptions);
+            adapter.DeviceDiscovered -= found;
             return devices;
         }
 

@@ -99,8 +99,11 @@ class LedHat(string name, string address) : IDevice, IService, ICharacteristic
 		return Task.CompletedTask;
 	}
 
-	public Task WriteAsync(byte[] data)
+	// A write goes out over the air after the call returns, as a radio's does: the link must
+	// still be up when it lands.
+	public async Task WriteAsync(byte[] data)
 	{
+		await Task.Yield();
 		if (!Connected)
 			throw new InvalidOperationException("Device is not connected");
 		Console.WriteLine($"{name ?? address} got {BitConverter.ToString(data)}");
@@ -121,7 +124,6 @@ class LedHat(string name, string address) : IDevice, IService, ICharacteristic
 				}
 			}
 		}
-		return Task.CompletedTask;
 	}
 
 	void Tick(Timer timer)
