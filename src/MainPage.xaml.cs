@@ -58,16 +58,16 @@ namespace LED_HAT_V5_android_V1
                 {
 
 
-                    var characteristik = await connectedDevice.GetServiceAsync(Guid.Parse("0000ffe0-0000-1000-8000-00805f9b34fb"));
-                    var chars = await characteristik.GetCharacteristicAsync(Guid.Parse("0000ffe1-0000-1000-8000-00805f9b34fb"));
+                    var service = await connectedDevice.GetServiceAsync(Guid.Parse("0000ffe0-0000-1000-8000-00805f9b34fb"));
+                    var characteristic = await service.GetCharacteristicAsync(Guid.Parse("0000ffe1-0000-1000-8000-00805f9b34fb"));
 
-                    if(chars != null)
+                    if(characteristic != null)
                     {
                         // The handler is taken off before it is attached, so returns from the
                         // Settings page leave one handler and each notification runs once.
-                        chars.ValueUpdated -= RecieveFromBle;
-                        chars.ValueUpdated += RecieveFromBle;
-                        await chars.StartUpdatesAsync();
+                        characteristic.ValueUpdated -= RecieveFromBle;
+                        characteristic.ValueUpdated += RecieveFromBle;
+                        await characteristic.StartUpdatesAsync();
                     }
                 }
                 catch
@@ -222,7 +222,7 @@ namespace LED_HAT_V5_android_V1
             {
                
                 BleConnector connection = new BleConnector();
-                ObservableCollection<IDevice> device = new ObservableCollection<IDevice>();
+                ObservableCollection<IDevice> devices = new ObservableCollection<IDevice>();
                 try
                 {
 
@@ -230,29 +230,29 @@ namespace LED_HAT_V5_android_V1
                     // cannot start a parallel attempt.
                     disconnectBtn.IsEnabled = false;
                     // Scans for up to 5000 ms for the saved address only.
-                    device = await connection.DiscoverDevices(adapter, 5000, Preferences.Get("deviceMac", "none"));
-                    if (device.Count > 0)
+                    devices = await connection.DiscoverDevices(adapter, 5000, Preferences.Get("deviceMac", "none"));
+                    if (devices.Count > 0)
                     {
                         // Connects only to the first match from the scan.
-                        await connection.ConnectToDevice(adapter, device[0]);
+                        await connection.ConnectToDevice(adapter, devices[0]);
                     }
                     disconnectBtn.IsEnabled = true;
 
-                    // If the scan finds nothing, device[0] throws and the outer catch skips the
+                    // If the scan finds nothing, devices[0] throws and the outer catch skips the
                     // button label change.
-                    connectedDevice = device[0];
+                    connectedDevice = devices[0];
                     if (connectedDevice != null)
                     {
                         try
                         {
-                            var characteristik = await connectedDevice.GetServiceAsync(Guid.Parse("0000ffe0-0000-1000-8000-00805f9b34fb"));
-                            var chars = await characteristik.GetCharacteristicAsync(Guid.Parse("0000ffe1-0000-1000-8000-00805f9b34fb"));
+                            var service = await connectedDevice.GetServiceAsync(Guid.Parse("0000ffe0-0000-1000-8000-00805f9b34fb"));
+                            var characteristic = await service.GetCharacteristicAsync(Guid.Parse("0000ffe1-0000-1000-8000-00805f9b34fb"));
 
-                            if (chars != null)
+                            if (characteristic != null)
                             {
-                                chars.ValueUpdated -= RecieveFromBle;
-                                chars.ValueUpdated += RecieveFromBle;
-                                await chars.StartUpdatesAsync();
+                                characteristic.ValueUpdated -= RecieveFromBle;
+                                characteristic.ValueUpdated += RecieveFromBle;
+                                await characteristic.StartUpdatesAsync();
                             }
                         }
                         catch
