@@ -15,8 +15,8 @@ public partial class ConnectionPage : ContentPage
 {
     private ObservableCollection<IDevice> devices = new ObservableCollection<IDevice>();
     
-    private List<DiscoverDeiveVM> link = new List<DiscoverDeiveVM>();
-    private List<DiscoverDeiveVM> connectedDevices = new List<DiscoverDeiveVM>();
+    private List<DiscoverDeviceVM> link = new List<DiscoverDeviceVM>();
+    private List<DiscoverDeviceVM> connectedDevices = new List<DiscoverDeviceVM>();
 
 
     public ConnectionPage()
@@ -31,18 +31,18 @@ public partial class ConnectionPage : ContentPage
     /// <summary>
     /// Unnamed devices are left out, so devices that advertise no name never appear in the list.
     /// </summary>
-    private List<DiscoverDeiveVM> deiveVM(ObservableCollection<IDevice> devices) {
+    private List<DiscoverDeviceVM> deviceVM(ObservableCollection<IDevice> devices) {
         BleConnector bleConnector = new BleConnector();
-        List <DiscoverDeiveVM> deiveVMs = new List<DiscoverDeiveVM>();
+        List <DiscoverDeviceVM> deviceVMs = new List<DiscoverDeviceVM>();
         foreach (var device in devices)
         {
             if (device.Name != null)
             {
-                deiveVMs.Add(new DiscoverDeiveVM() { Name = device.Name, Mac = bleConnector.GetMac(device), device = device });
+                deviceVMs.Add(new DiscoverDeviceVM() { Name = device.Name, Mac = bleConnector.GetMac(device), device = device });
             }
             
         }
-        return deiveVMs;
+        return deviceVMs;
     }
 
     private async void btnScan_Clicked(object sender, EventArgs e)
@@ -51,12 +51,12 @@ public partial class ConnectionPage : ContentPage
         activeIndicator.IsRunning= true;
         activeIndicator.IsVisible= true;
         listView.IsVisible = false;
-        List<DiscoverDeiveVM> DeviceItems= new List<DiscoverDeiveVM>();
+        List<DiscoverDeviceVM> DeviceItems= new List<DiscoverDeviceVM>();
         BleConnector ble = new BleConnector();
         // Scans for 5000 ms. The list is built only after the scan finishes, so devices found
         // during the scan are not shown live.
         devices = await ble.DiscoverDevices(ble.adapter, 5000);
-        DeviceItems = deiveVM(devices);
+        DeviceItems = deviceVM(devices);
         
         
         listView.ItemsSource = DeviceItems;
@@ -81,8 +81,8 @@ public partial class ConnectionPage : ContentPage
         listView.SelectedItem = null;
 
         BleConnector bleConnector = new BleConnector();
-        DiscoverDeiveVM device = new DiscoverDeiveVM();
-        device = e.SelectedItem as DiscoverDeiveVM;
+        DiscoverDeviceVM device = new DiscoverDeviceVM();
+        device = e.SelectedItem as DiscoverDeviceVM;
         
         try
         {
@@ -113,7 +113,7 @@ public partial class ConnectionPage : ContentPage
 
 
 
-internal class DiscoverDeiveVM {
+internal class DiscoverDeviceVM {
 
     public string Name { get; set; }
 

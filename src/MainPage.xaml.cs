@@ -45,7 +45,7 @@ namespace LED_HAT_V5_android_V1
         {
             TranslatePage();
             TranslateConnectionLabels();
-            StartButtunEnabling();
+            StartButtonEnabling();
 
             aHrsVal.Text = Preferences.Get("hrsTime", "0");
             aMinVal.Text = Preferences.Get("minTime", "0");
@@ -65,8 +65,8 @@ namespace LED_HAT_V5_android_V1
                     {
                         // The handler is taken off before it is attached, so returns from the
                         // Settings page leave one handler and each notification runs once.
-                        characteristic.ValueUpdated -= RecieveFromBle;
-                        characteristic.ValueUpdated += RecieveFromBle;
+                        characteristic.ValueUpdated -= ReceiveFromBle;
+                        characteristic.ValueUpdated += ReceiveFromBle;
                         await characteristic.StartUpdatesAsync();
                     }
                 }
@@ -78,7 +78,7 @@ namespace LED_HAT_V5_android_V1
             base.OnAppearing();
         }
 
-        private void RecieveFromBle(object o, CharacteristicUpdatedEventArgs args)
+        private void ReceiveFromBle(object o, CharacteristicUpdatedEventArgs args)
         {
             byte[] bytes = args.Characteristic.Value;
             int d = bytes.Length;
@@ -101,7 +101,7 @@ namespace LED_HAT_V5_android_V1
                 // and ignored.
                 if (bytes[0] == 0x11)
                 {
-                    ProggresBarUpdate(value);
+                    ProgressBarUpdate(value);
                     // A count of zero means the run has ended on the device, so the page is reset
                     // to the idle state without the user pressing Stop.
                     if(value==0)
@@ -145,7 +145,7 @@ namespace LED_HAT_V5_android_V1
                     aAddress.TextColor = Color.FromHex("#d54040");
                     disconnectBtn.Text = local.translate("cBtn");
                 }
-                StartButtunEnabling();
+                StartButtonEnabling();
             });
         }
 
@@ -250,8 +250,8 @@ namespace LED_HAT_V5_android_V1
 
                             if (characteristic != null)
                             {
-                                characteristic.ValueUpdated -= RecieveFromBle;
-                                characteristic.ValueUpdated += RecieveFromBle;
+                                characteristic.ValueUpdated -= ReceiveFromBle;
+                                characteristic.ValueUpdated += ReceiveFromBle;
                                 await characteristic.StartUpdatesAsync();
                             }
                         }
@@ -365,7 +365,7 @@ namespace LED_HAT_V5_android_V1
         }
         
         
-        private void StartButtunEnabling()
+        private void StartButtonEnabling()
         {
             startBtn.IsEnabled = FindConnectedDevice(adapter, connectedDevice);
         }
@@ -389,7 +389,7 @@ namespace LED_HAT_V5_android_V1
 
         }
 
-        private void ProggresBarUpdate(int t)
+        private void ProgressBarUpdate(int secondsLeft)
         {
             
             float.TryParse(aHrsVal.Text, out float aHr);
@@ -398,9 +398,9 @@ namespace LED_HAT_V5_android_V1
             // Progress is the elapsed fraction of the set run time. With 0 h 2 min 0 s and 30
             // seconds left, (120 - 30) / 120 = 0.75. A total of zero divides by zero and gives NaN
             // or infinity.
-            float aSummTimeSec = aHr * 3600 + aMin * 60 + aSec;
-            proccesBar.Progress = (aSummTimeSec - t)/aSummTimeSec;
-            secLeft.Text = t.ToString();
+            float aSumTimeSec = aHr * 3600 + aMin * 60 + aSec;
+            proccesBar.Progress = (aSumTimeSec - secondsLeft)/aSumTimeSec;
+            secLeft.Text = secondsLeft.ToString();
             
             
         }
