@@ -51,15 +51,11 @@ public partial class ConnectionPage : ContentPage
         activeIndicator.IsRunning= true;
         activeIndicator.IsVisible= true;
         listView.IsVisible = false;
-        List<DiscoverDeviceVM> DeviceItems= new List<DiscoverDeviceVM>();
         BleConnector ble = new BleConnector();
         // Scans for 5000 ms. The list is built only after the scan finishes, so devices found
         // during the scan are not shown live.
         devices = await ble.DiscoverDevices(ble.adapter, 5000);
-        DeviceItems = deviceVM(devices);
-        
-        
-        listView.ItemsSource = DeviceItems;
+        listView.ItemsSource = deviceVM(devices);
 
         activeIndicator.IsRunning = false;
         activeIndicator.IsVisible=false;
@@ -81,8 +77,7 @@ public partial class ConnectionPage : ContentPage
         listView.SelectedItem = null;
 
         BleConnector bleConnector = new BleConnector();
-        DiscoverDeviceVM device = new DiscoverDeviceVM();
-        device = e.SelectedItem as DiscoverDeviceVM;
+        DiscoverDeviceVM device = e.SelectedItem as DiscoverDeviceVM;
         
         try
         {

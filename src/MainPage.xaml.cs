@@ -23,7 +23,6 @@ namespace LED_HAT_V5_android_V1
         public MainPage()
         {
             InitializeComponent();
-            var dve = CrossBluetoothLE.Current;
             // A one-second dispatcher timer keeps the connection labels current for the whole life
             // of the page.
             IDispatcherTimer timer = Application.Current.Dispatcher.CreateTimer();
@@ -81,9 +80,8 @@ namespace LED_HAT_V5_android_V1
         private void ReceiveFromBle(object o, CharacteristicUpdatedEventArgs args)
         {
             byte[] bytes = args.Characteristic.Value;
-            int d = bytes.Length;
             int value = 0;
-            for(int i=1; i < d; ++i)
+            for(int i=1; i < bytes.Length; ++i)
             {
                 // Each byte after the first is packed little-endian into value: for bytes
                 // 11-2C-01, value = 0x2C | 0x01<<8 = 300. The first byte is a message tag, not
@@ -156,23 +154,16 @@ namespace LED_HAT_V5_android_V1
         private bool FindConnectedDevice(IAdapter adapter, IDevice device)
         {
            
-            List<IDevice> connectedDevices = new List<IDevice>();
-            // The method returns as soon as a match is found, so the list never holds more than
-            // one entry.
             foreach (var con_device in adapter.ConnectedDevices)
             {
                 if (con_device.Equals(device))
                 {
-                    connectedDevices.Add(con_device);
                     return true;
 
                 }
                 
             }
-            if (connectedDevices.Count == 0)
-                return false;
-            else
-                { return true; }
+            return false;
         }
 
         private async void disconnectBtn_Clicked(object sender, EventArgs e)
